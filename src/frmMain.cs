@@ -662,12 +662,11 @@ namespace Earthbound_PSI_Animation_Editor
 			if(result<0)
 			{
 				// A failed load returns -(index+1); -1 to -34 name a tileset failure for animation
-				// 0 to 0x21, and lower values an arrangement failure, which index AnimNames the
-				// same way and so reach past 0x21.
+				// 0 to 0x21, and lower values -(0x22+index+1), an arrangement failure.
 				if(result > -35)
 					MessageBox.Show("The following animation's tileset didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
 				if(result < -34)
-					MessageBox.Show("The following animation's arrangement didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
+					MessageBox.Show("The following animation's arrangement didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)-0x22]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
 				return;
 			}
 			ROMLoaded = true;

@@ -1,0 +1,76 @@
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Earthbound_PSI_Animation_Editor.Tests
+{
+	public class frmMainTests
+	{
+		frmMain form = new frmMain();
+
+		T Get<T>(string name)
+		{
+			return (T)typeof(frmMain).GetField(name,BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		}
+
+		object Call(string name, params object[] args)
+		{
+			return typeof(frmMain).GetMethod(name,BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form,args);
+		}
+
+		[Fact]
+		public void OpenEditApplyAndSave()
+		{
+			string path = TestRom.Write(TestRom.Build());
+			form.Show();
+			Application.DoEvents();
+			Assert.Equal("PSI Animation Editor 1.0",form.Text);
+			Assert.False(Get<Button>("btnApply").Enabled);
+			Call("LoadStuff",path);
+			Application.DoEvents();
+			ComboBox cboAnimation = Get<ComboBox>("cboAnimation"), cboFrame = Get<ComboBox>("cboFrame");
+			Assert.Equal(34,cboAnimation.Items.Count);
+			Assert.Equal("00: PSI Rockin α",cboAnimation.Items[0]);
+			Assert.Equal("3",Get<TextBox>("txtFrameDur").Text);
+			Assert.True(Get<Button>("btnApply").Enabled);
+			cboAnimation.SelectedIndex = 1;
+			Assert.Single(cboFrame.Items);
+			cboAnimation.SelectedIndex = 0;
+			Assert.Equal(2,cboFrame.Items.Count);
+
+			// < and > stop at the first and last frame; Animate ends on the last.
+			Call("btnFrameLeft_Click",null,null);
+			Assert.Equal(0,Get<int>("CurrFrame"));
+			Call("btnAnimate_Click",null,null);
+			Assert.Equal(1,cboFrame.SelectedIndex);
+			cboFrame.SelectedIndex = 0;
+			Call("btnFrameRight_Click",null,null);
+			Call("btnFrameRight_Click",null,null);
+			Assert.Equal(1,Get<int>("CurrFrame"));
+
+			// Tile 1 picked in the tileset, placed at row 1, column 2; Shift+click picks up tile FF.
+			Call("picTileset_Click",null,new MouseEventArgs(MouseButtons.Left,1,10,1,0));
+			Call("picMain_MouseUp",null,new MouseEventArgs(MouseButtons.Left,1,17,9,0));
+			Application.DoEvents();
+			Assert.Equal(1,Get<PSIAnim>("CurrAnim").GetTile(1,1,2));
+			Call("frmMain_KeyDown",null,new KeyEventArgs(Keys.ShiftKey | Keys.Shift));
+			Call("picMain_MouseUp",null,new MouseEventArgs(MouseButtons.Left,1,0,0,0));
+			Call("frmMain_KeyUp",null,new KeyEventArgs(Keys.ShiftKey));
+			Assert.Equal(0xFF,Get<int>("CurrTile"));
+			Assert.Equal(0xFE,Get<PSIAnim>("CurrAnim").GetTile(1,0,4));
+
+			Get<TextBox>("txtFrameDur").Text = "7";
+			Assert.Equal(0,Call("ApplyStuff"));
+			Get<OpenFileDialog>("dlg").FileName = path;
+			Call("SaveStuff");
+			EBRom fresh = new EBRom();
+			PSIAnim[] p = new PSIAnim[0x22];
+			Tileset[] t = new Tileset[0x22];
+			fresh.OpenROM(path);
+			Assert.Equal(0,fresh.LoadAnims(p,ref t));
+			Assert.Equal(7,p[0].FrameDur);
+			Assert.Equal(1,p[0].GetTile(1,1,2));
+			form.Dispose();
+		}
+	}
+}
