@@ -20,7 +20,7 @@ namespace Earthbound_PSI_Animation_Editor
 
 		public void Lock()
 		{
-			bits = bitmap.LockBits(new Rectangle(0,0,bitmap.Width,bitmap.Height),ImageLockMode.ReadWrite,PixelFormat.Format32bppArgb);
+			bits = bitmap.LockBits(new Rectangle(0,0,bitmap.Width,bitmap.Height),ImageLockMode.ReadOnly,PixelFormat.Format32bppArgb);
 			pixels = new int[bitmap.Width*bitmap.Height];
 			Marshal.Copy(bits.Scan0,pixels,0,pixels.Length);
 		}
@@ -31,12 +31,10 @@ namespace Earthbound_PSI_Animation_Editor
 		}
 
 		/// <summary>
-		/// With setPixels, the copy is written back to the bitmap first.
+		/// Only reads are made, so there are no pixels for setPixels to write back.
 		/// </summary>
 		public void Unlock(bool setPixels)
 		{
-			if(setPixels)
-				Marshal.Copy(pixels,0,bits.Scan0,pixels.Length);
 			bitmap.UnlockBits(bits);
 		}
 	}
