@@ -54,6 +54,7 @@ namespace Earthbound_PSI_Animation_Editor
 		private bool ROMLoaded = false;
 		private bool ROMLoading = false;
 		private bool HoldingShift = false;
+		private string ROMPath;
 		private int CurrFrame = 0;
 		private int CurrArr = 0;
 		private int CurrTile = 0;
@@ -518,8 +519,8 @@ namespace Earthbound_PSI_Animation_Editor
 
 		#region Control
 		/// <summary>
-		/// Returns -1 when the user cancels or applying fails, so exit and form closing can stop; 0
-		/// once the editor is reset.
+		/// Returns -1 when the user cancels or applying or saving fails, so exit and form closing
+		/// can stop; 0 once the editor is reset.
 		/// </summary>
 		private int CloseROM()
 		{
@@ -531,7 +532,8 @@ namespace Earthbound_PSI_Animation_Editor
 				result = ApplyStuff();
 				if(result == -1)
 					return -1;
-				SaveStuff();
+				if(SaveStuff() == -1)
+					return -1;
 			}
 			else if(drResult==DialogResult.Cancel)
 				return -1;
@@ -658,6 +660,8 @@ namespace Earthbound_PSI_Animation_Editor
 				MessageBox.Show("This ROM isn't a valid 4MB EB ROM.");
 				return;
 			}
+			// Save writes back to the file whose data ROM now holds.
+			ROMPath = pathName;
 			result = ROM.LoadAnims(p,ref t);
 			if(result<0)
 			{
@@ -667,6 +671,9 @@ namespace Earthbound_PSI_Animation_Editor
 					MessageBox.Show("The following animation's tileset didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
 				if(result < -34)
 					MessageBox.Show("The following animation's arrangement didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)-0x22]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
+				// Some animations are now this file's and the rest the last file's: none may be saved.
+				ROMLoaded = false;
+				EnableControls(false);
 				return;
 			}
 			ROMLoaded = true;
@@ -706,7 +713,10 @@ namespace Earthbound_PSI_Animation_Editor
 			return 0;
 		}
 
-		private void SaveStuff()
+		/// <summary>
+		/// Returns -1 when compressing fails, else 0.
+		/// </summary>
+		private int SaveStuff()
 		{
 			int result;
 			// The apply result is not checked, so a parse error still goes on to write the last
@@ -721,16 +731,16 @@ namespace Earthbound_PSI_Animation_Editor
 			{
 				MessageBox.Show("The following animation didn't compress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Compression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
 				// On failure the controls stay disabled and the title keeps the saving text.
-				return;
+				return -1;
 			}
-			// Writes back to the path last chosen in the open dialog.
-			this.ROM.WriteROM(this.dlg.FileName);
+			this.ROM.WriteROM(ROMPath);
 			this.Text = Application.ProductName+" "+Application.ProductVersion;
 			EnableControls(true);
 			this.picMain.Refresh();
 			this.picTileset.Refresh();
 			this.picTile.Refresh();
 			this.picPalette.Refresh();
+			return 0;
 		}
 		#endregion
 

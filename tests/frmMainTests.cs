@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -16,6 +19,38 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 		object Call(string name, params object[] args)
 		{
 			return typeof(frmMain).GetMethod(name,BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form,args);
+		}
+
+		/// <summary>
+		/// Runs call, answering each message box it shows with the next answer; returns their captions.
+		/// </summary>
+		List<string> Answer(Action call, params DialogResult[] answers)
+		{
+			List<string> captions = new List<string>();
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach(Form open in Application.OpenForms)
+				{
+					if(open != form && open.Visible && open.DialogResult == DialogResult.None)
+					{
+						captions.Add(open.Text);
+						open.DialogResult = answers[captions.Count-1];
+						return;
+					}
+				}
+			};
+			timer.Start();
+			try
+			{
+				call();
+			}
+			finally
+			{
+				timer.Dispose();
+			}
+			return captions;
 		}
 
 		[Fact]
@@ -70,6 +105,38 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			Assert.Equal(0,fresh.LoadAnims(p,ref t));
 			Assert.Equal(7,p[0].FrameDur);
 			Assert.Equal(1,p[0].GetTile(1,1,2));
+			form.Dispose();
+		}
+
+		[Fact]
+		public void FailedOpensAreReportedAndSaveKeepsToTheLoadedFile()
+		{
+			string path = TestRom.Write(TestRom.Build()), small = TestRom.Write(new byte[100]);
+			Call("LoadStuff",path);
+			Assert.Equal(new[] { "" },Answer(() => Call("LoadStuff",small),DialogResult.OK));
+			Get<OpenFileDialog>("dlg").FileName = small;
+			Assert.Equal(0,Call("SaveStuff"));
+			Assert.Equal(100,new FileInfo(small).Length);
+
+			// An arrangement failure names its own animation; the mixed data can't be saved.
+			byte[] rom = TestRom.Build();
+			new byte[] { 0xFC, 0x00, 0xFF }.CopyTo(rom,0x100500);
+			TestRom.Pointer(rom,PSIAnim.ArrStart+3*4,0x100500);
+			Assert.Equal(new[] { "Decompression error" },Answer(() => Call("LoadStuff",TestRom.Write(rom)),DialogResult.OK));
+			Assert.False(Get<ToolStripMenuItem>("mnuSave").Enabled);
+			form.Dispose();
+		}
+
+		[Fact]
+		public void CloseStopsWhenTheSaveFails()
+		{
+			byte[] rom = TestRom.Build();
+			rom[0x4001FF] = 1;
+			Call("LoadStuff",TestRom.Write(rom));
+			object result = null;
+			Assert.Equal(new[] { "Save?", "Compression error" },Answer(() => result = Call("CloseROM"),DialogResult.Yes,DialogResult.OK));
+			Assert.Equal(-1,result);
+			Assert.True(Get<bool>("ROMLoaded"));
 			form.Dispose();
 		}
 	}
