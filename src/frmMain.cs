@@ -77,8 +77,9 @@ namespace Earthbound_PSI_Animation_Editor
 			this.picPalette.Paint += new PaintEventHandler(picPalette_Paint);
 			this.picTileset.MouseClick += new MouseEventHandler(picTileset_Click);
 			this.picMain.MouseUp += new MouseEventHandler(picMain_MouseUp);
-			// Only top-level controls are hooked, so keys pressed while a text box inside the
-			// properties group has focus don't update the Shift state.
+			// Top-level controls are hooked; KeyPreview brings the form the keys pressed while a
+			// text box inside the properties group has focus, so the Shift state stays current.
+			this.KeyPreview = true;
 			for(int c=0;c<this.Controls.Count;c++)
 			{
 				this.Controls[c].KeyDown += new KeyEventHandler(frmMain_KeyDown);
@@ -581,7 +582,8 @@ namespace Earthbound_PSI_Animation_Editor
 				}
 			}
 			else
-				e.Graphics.FillRectangle(new SolidBrush(picMain.BackColor),0,0,256,256);
+				using(SolidBrush brush = new SolidBrush(picMain.BackColor))
+					e.Graphics.FillRectangle(brush,0,0,256,256);
 		}
 
 		private void picTileset_Paint(System.Object sender, PaintEventArgs e)
@@ -598,7 +600,8 @@ namespace Earthbound_PSI_Animation_Editor
 				}
 			}
 			else
-				e.Graphics.FillRectangle(new SolidBrush(picTileset.BackColor),0,0,289,73);
+				using(SolidBrush brush = new SolidBrush(picTileset.BackColor))
+					e.Graphics.FillRectangle(brush,0,0,289,73);
 		}
 
 		private void picTile_Paint(System.Object sender, PaintEventArgs e)
@@ -613,20 +616,24 @@ namespace Earthbound_PSI_Animation_Editor
 				for(int v=0;v<8;v++)
 				{
 					for(int h=0;h<8;h++)
-						e.Graphics.FillRectangle(new SolidBrush(fpTmp.GetPixel(h,v)),new Rectangle(h*8,v*8,8,8));
+						using(SolidBrush brush = new SolidBrush(fpTmp.GetPixel(h,v)))
+							e.Graphics.FillRectangle(brush,new Rectangle(h*8,v*8,8,8));
 				}
 				fpTmp.Unlock(false);
 			}
 			else
-				e.Graphics.FillRectangle(new SolidBrush(picTile.BackColor),new Rectangle(0,0,64,64));
+				using(SolidBrush brush = new SolidBrush(picTile.BackColor))
+					e.Graphics.FillRectangle(brush,new Rectangle(0,0,64,64));
 		}
 
 		private void picEnemyColour_Paint(System.Object sender, PaintEventArgs e)
 		{
 			if(ROMLoaded)
-				e.Graphics.FillRectangle(new SolidBrush(CurrAnim.EnemFlash),new Rectangle(0,0,32,32));
+				using(SolidBrush brush = new SolidBrush(CurrAnim.EnemFlash))
+					e.Graphics.FillRectangle(brush,new Rectangle(0,0,32,32));
 			else
-				e.Graphics.FillRectangle(new SolidBrush(picEnemyColour.BackColor),new Rectangle(0,0,32,32));
+				using(SolidBrush brush = new SolidBrush(picEnemyColour.BackColor))
+					e.Graphics.FillRectangle(brush,new Rectangle(0,0,32,32));
 		}
 
 		private void picPalette_Paint(System.Object sender, PaintEventArgs e)
@@ -636,7 +643,8 @@ namespace Earthbound_PSI_Animation_Editor
 				for(int v=0;v<2;v++)
 				{
 					for(int h=0;h<2;h++)
-						e.Graphics.FillRectangle(new SolidBrush(CurrAnim.GetColor(h+(v*2))),new Rectangle(h*24,v*24,24,24));
+						using(SolidBrush brush = new SolidBrush(CurrAnim.GetColor(h+(v*2))))
+							e.Graphics.FillRectangle(brush,new Rectangle(h*24,v*24,24,24));
 				}
 			}
 		}
@@ -714,14 +722,14 @@ namespace Earthbound_PSI_Animation_Editor
 		}
 
 		/// <summary>
-		/// Returns -1 when compressing fails, else 0.
+		/// Returns -1 when applying or compressing fails, else 0.
 		/// </summary>
 		private int SaveStuff()
 		{
 			int result;
-			// The apply result is not checked, so a parse error still goes on to write the last
-			// applied data.
 			result = ApplyStuff();
+			if(result == -1)
+				return -1;
 			this.Text = Application.ProductName+" "+Application.ProductVersion+" - Saving...";
 			EnableControls(false);
 			// Lets the title and disabled controls repaint before the write blocks the UI thread.
@@ -730,7 +738,8 @@ namespace Earthbound_PSI_Animation_Editor
 			if(result<0)
 			{
 				MessageBox.Show("The following animation didn't compress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Compression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
-				// On failure the controls stay disabled and the title keeps the saving text.
+				this.Text = Application.ProductName+" "+Application.ProductVersion;
+				EnableControls(true);
 				return -1;
 			}
 			this.ROM.WriteROM(ROMPath);
@@ -781,9 +790,8 @@ namespace Earthbound_PSI_Animation_Editor
 		private void picTileset_Click(object sender, MouseEventArgs e)
 		{
 			// Each tileset cell is 9 pixels wide and tall; a click at (30,12) gives column 3, row
-			// 1, so tile 35. Clicks in the last pixel column or row give column 32 or row 8,
-			// outside the 256 drawn tiles.
-			CurrTile = ((e.X-e.X%9)/9) + ((e.Y-e.Y%9)/9)*32;
+			// 1, so tile 35. A click in the last pixel column or row is kept in column 31 or row 7.
+			CurrTile = Math.Min((e.X-e.X%9)/9,31) + Math.Min((e.Y-e.Y%9)/9,7)*32;
 			this.picTile.Refresh();
 			this.picTileset.Refresh();
 		}
