@@ -118,7 +118,7 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			Assert.Equal(0,Call("SaveStuff"));
 			Assert.Equal(100,new FileInfo(small).Length);
 
-			// An arrangement failure names its own animation; the mixed data can't be saved.
+			// An arrangement failure shows its message instead of throwing; the mixed data can't be saved.
 			byte[] rom = TestRom.Build();
 			new byte[] { 0xFC, 0x00, 0xFF }.CopyTo(rom,0x100500);
 			TestRom.Pointer(rom,PSIAnim.ArrStart+3*4,0x100500);
