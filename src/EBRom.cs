@@ -46,7 +46,7 @@ namespace Earthbound_PSI_Animation_Editor
 		}
 
 		/// <summary>
-		/// Returns 0, or -(i+1) when animation i's tileset fails to decompress and -(0x22+i+1)
+		/// Returns 0, or -(i+1) when animation i's tileset fails to decompress and -(PSIAnim.AnimCount+i+1)
 		/// when its arrangement does.
 		/// </summary>
 		public int LoadAnims(PSIAnim[] p, ref Tileset[] t)
@@ -76,7 +76,7 @@ namespace Earthbound_PSI_Animation_Editor
 				buf = new byte[MaxArr];
 				comp = Decompress(p[i].ArrPointer,buf,ref length);
 				if(comp < 0)
-					return -(0x22+i+1);
+					return -(PSIAnim.AnimCount+i+1);
 				p[i].CompArrLength = comp;
 				for(int f=0;f<p[i].Frames;f++)
 				{

@@ -49,8 +49,8 @@ namespace Earthbound_PSI_Animation_Editor
 		// My vars
 		private EBRom ROM = new EBRom();
 		private PSIAnim CurrAnim;
-		private PSIAnim[] p = new PSIAnim[0x22];
-		private Tileset[] t = new Tileset[0x22];
+		private PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
+		private Tileset[] t = new Tileset[PSIAnim.AnimCount];
 		private bool ROMLoaded = false;
 		private bool ROMLoading = false;
 		private bool HoldingShift = false;
@@ -87,9 +87,9 @@ namespace Earthbound_PSI_Animation_Editor
 			}
 			this.KeyDown += new KeyEventHandler(frmMain_KeyDown);
 			this.KeyUp += new KeyEventHandler(frmMain_KeyUp);
-			for(int c=0;c<0x22;c++)
+			for(int c=0;c<PSIAnim.AnimCount;c++)
 				p[c] = new PSIAnim();
-			for(int c=0;c<0x22;c++)
+			for(int c=0;c<PSIAnim.AnimCount;c++)
 				t[c] = new Tileset();
 			EnableControls(false);
 		}
@@ -673,12 +673,12 @@ namespace Earthbound_PSI_Animation_Editor
 			result = ROM.LoadAnims(p,ref t);
 			if(result<0)
 			{
-				// A failed load returns -(index+1); -1 to -34 name a tileset failure for animation
-				// 0 to 0x21, and lower values -(0x22+index+1), an arrangement failure.
-				if(result > -35)
+				// A failed load returns -(index+1), a tileset failure, or -(AnimCount+index+1), an
+				// arrangement failure.
+				if(result >= -PSIAnim.AnimCount)
 					MessageBox.Show("The following animation's tileset didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
-				if(result < -34)
-					MessageBox.Show("The following animation's arrangement didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)-0x22]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
+				if(result < -PSIAnim.AnimCount)
+					MessageBox.Show("The following animation's arrangement didn't decompress correctly:\n\n"+ROM.AnimNames[-(result+1)-PSIAnim.AnimCount]+"\n\nThe data stopped saving at that point.","Decompression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
 				// Some animations are now this file's and the rest the last file's: none may be saved.
 				ROMLoaded = false;
 				EnableControls(false);
@@ -690,7 +690,7 @@ namespace Earthbound_PSI_Animation_Editor
 			ROMLoading = true;
 			this.cboAnimation.Items.Clear();
 			this.cboFrame.Items.Clear();
-			for(int c=0;c<0x22;c++)
+			for(int c=0;c<PSIAnim.AnimCount;c++)
 				this.cboAnimation.Items.Add(c.ToString("X2")+": "+ROM.AnimNames[c]);
 			ROMLoading = false;
 			this.cboAnimation.SelectedIndex = 0;

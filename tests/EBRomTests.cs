@@ -27,8 +27,8 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 		[Fact]
 		public void LoadAnims_ReadsEntryColoursTilesAndFrames()
 		{
-			PSIAnim[] p = new PSIAnim[0x22];
-			Tileset[] t = new Tileset[0x22];
+			PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
+			Tileset[] t = new Tileset[PSIAnim.AnimCount];
 			Assert.Equal(0,Load(Open(TestRom.Build()),p,t));
 			Assert.Equal(new byte[] { 3, 4, 2, 5 },new byte[] { p[0].FrameDur, p[0].PalDur, p[0].Frames, p[0].EnemyColorDur });
 			Assert.Equal(Color.FromArgb(8,16,24),p[0].EnemFlash);
@@ -54,7 +54,7 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 
 		[Theory]
 		[InlineData(false,0x100500,new byte[] { 0x80, 0x00, 0x05, 0xFF },-4)] // copy from a position not yet written
-		[InlineData(true,0x100500,new byte[] { 0xFC, 0x00, 0xFF },-(0x22+4))] // command 7 in the long form
+		[InlineData(true,0x100500,new byte[] { 0xFC, 0x00, 0xFF },-(PSIAnim.AnimCount+4))] // command 7 in the long form
 		[InlineData(false,0x100500,new byte[] { 0xE7, 0xFF, 0, 0xE7, 0xFF, 0, 0xE7, 0xFF, 0, 0xE7, 0xFF, 0, 0x00, 0x00, 0xFF },-4)] // 4097 bytes of tiles
 		[InlineData(false,0x4001FF,new byte[] { 0x05 },-4)] // reads past the end
 		public void LoadAnims_BrokenBlockGivesItsAnimationsCode(bool arrangement, int offset, byte[] block, int code)
@@ -62,7 +62,7 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			byte[] rom = TestRom.Build();
 			block.CopyTo(rom,offset);
 			TestRom.Pointer(rom,arrangement ? PSIAnim.ArrStart+3*4 : PSIAnim.TableStart+3*PSIAnim.TableLength,offset);
-			Assert.Equal(code,Load(Open(rom),new PSIAnim[0x22],new Tileset[0x22]));
+			Assert.Equal(code,Load(Open(rom),new PSIAnim[PSIAnim.AnimCount],new Tileset[PSIAnim.AnimCount]));
 		}
 
 		[Fact]
@@ -71,8 +71,8 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			byte[] rom = TestRom.Build();
 			rom[0x3101F0] = 1; // what follows leaves too little room before the bank ends
 			EBRom ROM = Open(rom);
-			PSIAnim[] p = new PSIAnim[0x22];
-			Tileset[] t = new Tileset[0x22];
+			PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
+			Tileset[] t = new Tileset[PSIAnim.AnimCount];
 			Load(ROM,p,t);
 			p[0].FrameDur = 9;
 			p[0].EnemFlash = Color.FromArgb(248,0,8);
@@ -86,8 +86,8 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			string path = Path.GetTempFileName();
 			ROM.WriteROM(path);
 			EBRom fresh = new EBRom();
-			PSIAnim[] q = new PSIAnim[0x22];
-			Tileset[] u = new Tileset[0x22];
+			PSIAnim[] q = new PSIAnim[PSIAnim.AnimCount];
+			Tileset[] u = new Tileset[PSIAnim.AnimCount];
 			Assert.Equal(0,fresh.OpenROM(path));
 			Assert.Equal(0,Load(fresh,q,u));
 			Assert.Equal(9,q[0].FrameDur);
@@ -111,8 +111,8 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			byte[] rom = TestRom.Build();
 			rom[0x4001FF] = 1;
 			EBRom ROM = Open(rom);
-			PSIAnim[] p = new PSIAnim[0x22];
-			Tileset[] t = new Tileset[0x22];
+			PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
+			Tileset[] t = new Tileset[PSIAnim.AnimCount];
 			Load(ROM,p,t);
 			Assert.Equal(-1,ROM.WriteAnims(p,t));
 		}

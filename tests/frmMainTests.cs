@@ -99,8 +99,8 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			Get<OpenFileDialog>("dlg").FileName = path;
 			Call("SaveStuff");
 			EBRom fresh = new EBRom();
-			PSIAnim[] p = new PSIAnim[0x22];
-			Tileset[] t = new Tileset[0x22];
+			PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
+			Tileset[] t = new Tileset[PSIAnim.AnimCount];
 			fresh.OpenROM(path);
 			Assert.Equal(0,fresh.LoadAnims(p,ref t));
 			Assert.Equal(7,p[0].FrameDur);
