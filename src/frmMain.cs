@@ -875,17 +875,17 @@ namespace Earthbound_PSI_Animation_Editor
 
 		private void mnuApply_Click(object sender, EventArgs e)
 		{
-			int res = ApplyStuff();
+			ApplyStuff();
 		}
 
 		private void btnApply_Click(object sender, EventArgs e)
 		{
-			int res = ApplyStuff();
+			ApplyStuff();
 		}
 
 		private void mnuClose_Click(object sender, EventArgs e)
 		{
-			int result = CloseROM();
+			CloseROM();
 		}
 
 		private void mnuExit_Click(object sender, EventArgs e)
