@@ -69,7 +69,7 @@ namespace Earthbound_PSI_Animation_Editor
 			InitializeComponent();
 
 			// My junk
-			this.FormClosing += new FormClosingEventHandler(frmMain_Leave);
+			this.FormClosing += new FormClosingEventHandler(frmMain_FormClosing);
 			this.picMain.Paint += new PaintEventHandler(picMain_Paint);
 			this.picTileset.Paint += new PaintEventHandler(picTileset_Paint);
 			this.picTile.Paint += new PaintEventHandler(picTile_Paint);
@@ -902,7 +902,7 @@ namespace Earthbound_PSI_Animation_Editor
 		/// <summary>
 		/// Closing from the title bar runs the same save prompt; cancelling it keeps the form open.
 		/// </summary>
-		private void frmMain_Leave(object sender, FormClosingEventArgs e)
+		private void frmMain_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			int result = 0;
 			if(ROMLoaded)
