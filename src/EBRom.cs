@@ -49,41 +49,41 @@ namespace Earthbound_PSI_Animation_Editor
 		/// Returns 0, or -(i+1) when animation i's tileset fails to decompress and -(PSIAnim.AnimCount+i+1)
 		/// when its arrangement does.
 		/// </summary>
-		public int LoadAnims(PSIAnim[] p, ref Tileset[] t)
+		public int LoadAnims(PSIAnim[] anims, ref Tileset[] tilesets)
 		{
 			byte[] buf;
 			int length = 0, comp;
 			for(int i=0;i<PSIAnim.AnimCount;i++)
 			{
 				int entry = PSIAnim.TableStart+i*PSIAnim.TableLength;
-				p[i] = new PSIAnim();
-				p[i].TilePointer = ReadInt(entry)-0xC00000+0x200;
-				p[i].FrameDur = rom[entry+4];
-				p[i].PalDur = rom[entry+5];
-				p[i].Frames = rom[entry+6];
-				p[i].EnemyColorDur = rom[entry+7];
-				p[i].EnemFlash = ToColor(entry+8);
-				p[i].ArrPointer = ReadInt(PSIAnim.ArrStart+i*4)-0xC00000+0x200;
+				anims[i] = new PSIAnim();
+				anims[i].TilePointer = ReadInt(entry)-0xC00000+0x200;
+				anims[i].FrameDur = rom[entry+4];
+				anims[i].PalDur = rom[entry+5];
+				anims[i].Frames = rom[entry+6];
+				anims[i].EnemyColorDur = rom[entry+7];
+				anims[i].EnemFlash = ToColor(entry+8);
+				anims[i].ArrPointer = ReadInt(PSIAnim.ArrStart+i*4)-0xC00000+0x200;
 				for(int c=0;c<4;c++)
-					p[i].SetColor(c,ToColor(PSIAnim.PalStart+i*8+c*2));
+					anims[i].SetColor(c,ToColor(PSIAnim.PalStart+i*8+c*2));
 				buf = new byte[MaxTileset];
-				comp = Decompress(p[i].TilePointer,buf,ref length);
+				comp = Decompress(anims[i].TilePointer,buf,ref length);
 				if(comp < 0)
 					return -(i+1);
-				p[i].CompTilesetLength = comp;
+				anims[i].CompTilesetLength = comp;
 				Array.Resize(ref buf,length);
-				t[i] = new Tileset(buf,p[i]);
+				tilesets[i] = new Tileset(buf,anims[i]);
 				buf = new byte[MaxArr];
-				comp = Decompress(p[i].ArrPointer,buf,ref length);
+				comp = Decompress(anims[i].ArrPointer,buf,ref length);
 				if(comp < 0)
 					return -(PSIAnim.AnimCount+i+1);
-				p[i].CompArrLength = comp;
-				for(int f=0;f<p[i].Frames;f++)
+				anims[i].CompArrLength = comp;
+				for(int f=0;f<anims[i].Frames;f++)
 				{
 					for(int r=0;r<32;r++)
 					{
 						for(int c=0;c<32;c++)
-							p[i].SetTile(f,r,c,buf[f*1024+r*32+c]);
+							anims[i].SetTile(f,r,c,buf[f*1024+r*32+c]);
 					}
 				}
 			}
@@ -93,40 +93,40 @@ namespace Earthbound_PSI_Animation_Editor
 		/// <summary>
 		/// Returns 0, or -(i+1) when animation i's data finds no room.
 		/// </summary>
-		public int WriteAnims(PSIAnim[] p, Tileset[] t)
+		public int WriteAnims(PSIAnim[] anims, Tileset[] tilesets)
 		{
 			for(int i=0;i<PSIAnim.AnimCount;i++)
 			{
 				int entry = PSIAnim.TableStart+i*PSIAnim.TableLength;
 				int pointer, room, colour;
-				rom[entry+4] = p[i].FrameDur;
-				rom[entry+5] = p[i].PalDur;
-				rom[entry+6] = p[i].Frames;
-				rom[entry+7] = p[i].EnemyColorDur;
-				colour = p[i].EnemFlash.R/8 | (p[i].EnemFlash.G/8)<<5 | (p[i].EnemFlash.B/8)<<10;
+				rom[entry+4] = anims[i].FrameDur;
+				rom[entry+5] = anims[i].PalDur;
+				rom[entry+6] = anims[i].Frames;
+				rom[entry+7] = anims[i].EnemyColorDur;
+				colour = anims[i].EnemFlash.R/8 | (anims[i].EnemFlash.G/8)<<5 | (anims[i].EnemFlash.B/8)<<10;
 				rom[entry+8] = (byte)colour;
 				rom[entry+9] = (byte)(colour>>8);
-				pointer = p[i].TilePointer;
-				room = p[i].CompTilesetLength;
-				if(WriteBlock(Compress(t[i].Data),entry,ref pointer,ref room) < 0)
+				pointer = anims[i].TilePointer;
+				room = anims[i].CompTilesetLength;
+				if(WriteBlock(Compress(tilesets[i].Data),entry,ref pointer,ref room) < 0)
 					return -(i+1);
-				p[i].TilePointer = pointer;
-				p[i].CompTilesetLength = room;
-				byte[] arr = new byte[p[i].Frames*1024];
-				for(int f=0;f<p[i].Frames;f++)
+				anims[i].TilePointer = pointer;
+				anims[i].CompTilesetLength = room;
+				byte[] arr = new byte[anims[i].Frames*1024];
+				for(int f=0;f<anims[i].Frames;f++)
 				{
 					for(int r=0;r<32;r++)
 					{
 						for(int c=0;c<32;c++)
-							arr[f*1024+r*32+c] = p[i].GetTile(f,r,c);
+							arr[f*1024+r*32+c] = anims[i].GetTile(f,r,c);
 					}
 				}
-				pointer = p[i].ArrPointer;
-				room = p[i].CompArrLength;
+				pointer = anims[i].ArrPointer;
+				room = anims[i].CompArrLength;
 				if(WriteBlock(Compress(arr),PSIAnim.ArrStart+i*4,ref pointer,ref room) < 0)
 					return -(i+1);
-				p[i].ArrPointer = pointer;
-				p[i].CompArrLength = room;
+				anims[i].ArrPointer = pointer;
+				anims[i].CompArrLength = room;
 			}
 			return 0;
 		}

@@ -49,8 +49,8 @@ namespace Earthbound_PSI_Animation_Editor
 		// My vars
 		private EBRom ROM = new EBRom();
 		private PSIAnim CurrAnim;
-		private PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
-		private Tileset[] t = new Tileset[PSIAnim.AnimCount];
+		private PSIAnim[] Anims = new PSIAnim[PSIAnim.AnimCount];
+		private Tileset[] Tilesets = new Tileset[PSIAnim.AnimCount];
 		private bool ROMLoaded = false;
 		private bool ROMLoading = false;
 		private bool HoldingShift = false;
@@ -88,9 +88,9 @@ namespace Earthbound_PSI_Animation_Editor
 			this.KeyDown += new KeyEventHandler(frmMain_KeyDown);
 			this.KeyUp += new KeyEventHandler(frmMain_KeyUp);
 			for(int c=0;c<PSIAnim.AnimCount;c++)
-				p[c] = new PSIAnim();
+				Anims[c] = new PSIAnim();
 			for(int c=0;c<PSIAnim.AnimCount;c++)
-				t[c] = new Tileset();
+				Tilesets[c] = new Tileset();
 			EnableControls(false);
 		}
 
@@ -578,7 +578,7 @@ namespace Earthbound_PSI_Animation_Editor
 				for(int h=0;h<32;h++)
 				{
 					for(int v=0;v<32;v++)
-						e.Graphics.DrawImage(t[CurrArr].GetTile(CurrAnim.GetTile(CurrFrame,v,h)),h*8,v*8);
+						e.Graphics.DrawImage(Tilesets[CurrArr].GetTile(CurrAnim.GetTile(CurrFrame,v,h)),h*8,v*8);
 				}
 			}
 			else
@@ -596,7 +596,7 @@ namespace Earthbound_PSI_Animation_Editor
 				for(int v=0;v<8;v++)
 				{
 					for(int h=0;h<32;h++)
-						e.Graphics.DrawImage(t[CurrArr].GetTile(h+v*32),h*9,v*9);
+						e.Graphics.DrawImage(Tilesets[CurrArr].GetTile(h+v*32),h*9,v*9);
 				}
 			}
 			else
@@ -611,7 +611,7 @@ namespace Earthbound_PSI_Animation_Editor
 				// Each of the tile's 8x8 pixels is drawn as an 8x8 block, filling the 64x64
 				// preview.
 				FastPixel fpTmp = new FastPixel();
-				fpTmp.New(t[CurrArr].GetTile(CurrTile));
+				fpTmp.New(Tilesets[CurrArr].GetTile(CurrTile));
 				fpTmp.Lock();
 				for(int v=0;v<8;v++)
 				{
@@ -670,7 +670,7 @@ namespace Earthbound_PSI_Animation_Editor
 			}
 			// Save writes back to the file whose data ROM now holds.
 			ROMPath = pathName;
-			result = ROM.LoadAnims(p,ref t);
+			result = ROM.LoadAnims(Anims,ref Tilesets);
 			if(result<0)
 			{
 				// A failed load returns -(index+1), a tileset failure, or -(AnimCount+index+1), an
@@ -707,7 +707,7 @@ namespace Earthbound_PSI_Animation_Editor
 				CurrAnim.PalDur = byte.Parse(this.txtPalDur.Text);
 				CurrAnim.EnemyColorDur = byte.Parse(this.txtEnemColDur.Text);
 				// A copy is stored so later edits to CurrAnim stay pending until the next apply.
-				p[CurrArr] = new PSIAnim(CurrAnim);
+				Anims[CurrArr] = new PSIAnim(CurrAnim);
 				this.picMain.Refresh();
 				this.picTileset.Refresh();
 				this.picTile.Refresh();
@@ -734,7 +734,7 @@ namespace Earthbound_PSI_Animation_Editor
 			EnableControls(false);
 			// Lets the title and disabled controls repaint before the write blocks the UI thread.
 			Application.DoEvents();
-			result = ROM.WriteAnims(p,t);
+			result = ROM.WriteAnims(Anims,Tilesets);
 			if(result<0)
 			{
 				MessageBox.Show("The following animation didn't compress correctly:\n\n"+ROM.AnimNames[-(result+1)]+"\n\nThe data stopped saving at that point.","Compression error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
@@ -761,7 +761,7 @@ namespace Earthbound_PSI_Animation_Editor
 			this.cboFrame.Items.Clear();
 			// Edits go to a copy, so the stored animation changes only when the changes are
 			// applied.
-			CurrAnim = new PSIAnim(p[CurrArr]);
+			CurrAnim = new PSIAnim(Anims[CurrArr]);
 			// Filling the frame list would otherwise fire the frame handler before the fields are
 			// set.
 			ROMLoading = true;

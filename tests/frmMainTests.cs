@@ -99,12 +99,12 @@ namespace Earthbound_PSI_Animation_Editor.Tests
 			Get<OpenFileDialog>("dlg").FileName = path;
 			Call("SaveStuff");
 			EBRom fresh = new EBRom();
-			PSIAnim[] p = new PSIAnim[PSIAnim.AnimCount];
-			Tileset[] t = new Tileset[PSIAnim.AnimCount];
+			PSIAnim[] anims = new PSIAnim[PSIAnim.AnimCount];
+			Tileset[] tilesets = new Tileset[PSIAnim.AnimCount];
 			fresh.OpenROM(path);
-			Assert.Equal(0,fresh.LoadAnims(p,ref t));
-			Assert.Equal(7,p[0].FrameDur);
-			Assert.Equal(1,p[0].GetTile(1,1,2));
+			Assert.Equal(0,fresh.LoadAnims(anims,ref tilesets));
+			Assert.Equal(7,anims[0].FrameDur);
+			Assert.Equal(1,anims[0].GetTile(1,1,2));
 			form.Dispose();
 		}
 
