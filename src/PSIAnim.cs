@@ -83,7 +83,7 @@ namespace Earthbound_PSI_Animation_Editor
         System.Drawing.Color[] palcol = new System.Drawing.Color[4];//the different color sets
         byte enemcoldur = 0;
         /// <summary>
-        /// Indexed [frame, x, y], with x before y. The 256 frames cover every value the byte Frames
+        /// Indexed [frame, row, column]. The 256 frames cover every value the byte Frames
         /// can hold, so each instance always carries 256*32*32 = 262,144 bytes whatever Frames
         /// says.
         /// </summary>
@@ -111,24 +111,24 @@ namespace Earthbound_PSI_Animation_Editor
             // over too. The copy has its own grid and palette arrays, and Color is a struct, so
             // later edits to one object never reach the other.
             for (int frame = 0; frame < 256; frame++)
-                for (int y = 0; y < 32; y++)
-                    for (int x = 0; x < 32; x++)
-                        SetTile(frame, x, y, other.GetTile(frame, x, y));
+                for (int column = 0; column < 32; column++)
+                    for (int row = 0; row < 32; row++)
+                        SetTile(frame, row, column, other.GetTile(frame, row, column));
             for (int i = 0; i < 4; i++)
                 SetColor(i, other.GetColor(i));
         }
 
         /// <summary>
-        /// frame must be 0-255 and x, y 0-31; anything else throws IndexOutOfRangeException.
+        /// frame must be 0-255 and row, column 0-31; anything else throws IndexOutOfRangeException.
         /// </summary>
-        public byte GetTile(int frame, int x, int y)
+        public byte GetTile(int frame, int row, int column)
         {
-            return arr[frame, x, y];
+            return arr[frame, row, column];
         }
 
-        public void SetTile(int frame, int x, int y, byte value)
+        public void SetTile(int frame, int row, int column, byte value)
         {
-            arr[frame, x, y] = value;
+            arr[frame, row, column] = value;
         }
 
         /// <summary>
