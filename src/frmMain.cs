@@ -56,7 +56,7 @@ namespace Earthbound_PSI_Animation_Editor
 		private bool HoldingShift = false;
 		private string ROMPath;
 		private int CurrFrame = 0;
-		private int CurrArr = 0;
+		private int CurrAnimIndex = 0;
 		private int CurrTile = 0;
 		#endregion
 
@@ -578,7 +578,7 @@ namespace Earthbound_PSI_Animation_Editor
 				for(int h=0;h<32;h++)
 				{
 					for(int v=0;v<32;v++)
-						e.Graphics.DrawImage(Tilesets[CurrArr].GetTile(CurrAnim.GetTile(CurrFrame,v,h)),h*8,v*8);
+						e.Graphics.DrawImage(Tilesets[CurrAnimIndex].GetTile(CurrAnim.GetTile(CurrFrame,v,h)),h*8,v*8);
 				}
 			}
 			else
@@ -596,7 +596,7 @@ namespace Earthbound_PSI_Animation_Editor
 				for(int v=0;v<8;v++)
 				{
 					for(int h=0;h<32;h++)
-						e.Graphics.DrawImage(Tilesets[CurrArr].GetTile(h+v*32),h*9,v*9);
+						e.Graphics.DrawImage(Tilesets[CurrAnimIndex].GetTile(h+v*32),h*9,v*9);
 				}
 			}
 			else
@@ -611,7 +611,7 @@ namespace Earthbound_PSI_Animation_Editor
 				// Each of the tile's 8x8 pixels is drawn as an 8x8 block, filling the 64x64
 				// preview.
 				FastPixel fpTmp = new FastPixel();
-				fpTmp.New(Tilesets[CurrArr].GetTile(CurrTile));
+				fpTmp.New(Tilesets[CurrAnimIndex].GetTile(CurrTile));
 				fpTmp.Lock();
 				for(int v=0;v<8;v++)
 				{
@@ -707,7 +707,7 @@ namespace Earthbound_PSI_Animation_Editor
 				CurrAnim.PalDur = byte.Parse(this.txtPalDur.Text);
 				CurrAnim.EnemyColorDur = byte.Parse(this.txtEnemColDur.Text);
 				// A copy is stored so later edits to CurrAnim stay pending until the next apply.
-				Anims[CurrArr] = new PSIAnim(CurrAnim);
+				Anims[CurrAnimIndex] = new PSIAnim(CurrAnim);
 				this.picMain.Refresh();
 				this.picTileset.Refresh();
 				this.picTile.Refresh();
@@ -757,11 +757,11 @@ namespace Earthbound_PSI_Animation_Editor
 		{
 			if(ROMLoading)
 				return;
-			CurrArr = this.cboAnimation.SelectedIndex;
+			CurrAnimIndex = this.cboAnimation.SelectedIndex;
 			this.cboFrame.Items.Clear();
 			// Edits go to a copy, so the stored animation changes only when the changes are
 			// applied.
-			CurrAnim = new PSIAnim(Anims[CurrArr]);
+			CurrAnim = new PSIAnim(Anims[CurrAnimIndex]);
 			// Filling the frame list would otherwise fire the frame handler before the fields are
 			// set.
 			ROMLoading = true;
