@@ -46,8 +46,8 @@ namespace Earthbound_PSI_Animation_Editor
 		}
 
 		/// <summary>
-		/// Returns 0, or -(i+1) when animation i's tileset fails to decompress and -(PSIAnim.AnimCount+i+1)
-		/// when its arrangement does.
+		/// Returns 0, or -(i+1) when animation i's tileset fails to decompress and
+		/// -(PSIAnim.AnimCount+i+1) when its arrangement does.
 		/// </summary>
 		public int LoadAnims(PSIAnim[] anims, ref Tileset[] tilesets)
 		{
